@@ -34,7 +34,7 @@ namespace Parallel_Module
                 // The working directory is checked, not the executable's location, so the tool
                 // must be started with the installation folder as its current directory. Otherwise
                 // it exits with code 2.
-                if (ProcessDirectory.StartsWith(@"C:\Program Files\Intel Corporation\Intel Processor Diagnostic Tool") != true)
+                if (ProcessDirectory.StartsWith(CONSTANTS.INTEL_PROCESSOR_DIAGNOSTIC_TOOL_INSTALL_PATH) != true)
                 {
                     GlobalVars.ExitCode = 2;
                     Console.WriteLine("Executable must be invoked from IPDT Installation folder..!!..");
@@ -166,7 +166,7 @@ namespace Parallel_Module
             }
 
             GlobalVars.ModuleCount = 0;
-            string sConfigFileFullPath = Path.GetFullPath(Path.Combine(@"C:\Program Files\Intel Corporation\Intel Processor Diagnostic Tool", GlobalVars.Par_Mod_Name)) + @".xml";
+            string sConfigFileFullPath = Path.GetFullPath(Path.Combine(CONSTANTS.INTEL_PROCESSOR_DIAGNOSTIC_TOOL_INSTALL_PATH, GlobalVars.Par_Mod_Name)) + @".xml";
 
             try
             {
@@ -186,7 +186,7 @@ namespace Parallel_Module
 
             // This guards the full path after Path.GetFullPath has resolved it, so a name that
             // resolved outside the folder is refused with exit code 2.
-            if (sConfigFileFullPath.StartsWith(@"C:\Program Files\Intel Corporation\Intel Processor Diagnostic Tool") != true)
+            if (sConfigFileFullPath.StartsWith(CONSTANTS.INTEL_PROCESSOR_DIAGNOSTIC_TOOL_INSTALL_PATH) != true)
             {
                 MessageBox.Show("Config File " + sConfigFileFullPath + " not in Application Folder..!!..");
                 GlobalVars.ExitCode = 2;

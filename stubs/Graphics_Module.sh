@@ -1,0 +1,1 @@
+Test_Module.sh
