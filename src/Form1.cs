@@ -198,6 +198,9 @@ namespace Parallel_Module
                         module.StartInfo.WorkingDirectory = CONSTANTS.INTEL_PROCESSOR_DIAGNOSTIC_TOOL_INSTALL_PATH;
 
                         module.Start();
+                        // The error stream is read in the background and dropped, so a module that
+                        // writes more to it than the pipe holds does not block.
+                        module.BeginErrorReadLine();
 
                         // save process for termination if fail occurs
                         Mod_id[param] = module.Id;
@@ -209,7 +212,12 @@ namespace Parallel_Module
 
                         module.WaitForExit();
 
-                        ModuleExitCode[param] = module.ExitCode;
+                        // A module killed after another one failed keeps the terminated code that
+                        // the completion handler stored for it.
+                        if (ModuleExitCode[param] != CONSTANTS.ExitCode_SysErr)
+                        {
+                            ModuleExitCode[param] = module.ExitCode;
+                        }
                     }
                 }
             }
@@ -219,7 +227,7 @@ namespace Parallel_Module
                 // Module not tested
                 ModuleExitCode[param] = 77;
             }
-            // The completion handler learns which module finished only from this value.
+            // The completion handler learns which module finished from this value.
             e.Result = modId;
         }
 
@@ -234,8 +242,10 @@ namespace Parallel_Module
         {
             // Runs on the form's thread because every worker was started from the constructor, so
             // completion handlers never overlap. The finished count and ModuleFailed rely on that.
-            // The module index comes back only through e.Result, set at the end of DoWork.
-            int id = Convert.ToInt32(e.Result.ToString());
+            // The module index comes back through e.Result, set at the end of DoWork. When DoWork
+            // threw, for example because the module could not be started, e.Result cannot be read:
+            // the index is then the worker's own, and the module keeps the placeholder exit code.
+            int id = e.Error == null ? Convert.ToInt32(e.Result.ToString()) : Array.IndexOf(ModuleRunArray, sender);
 
             // Assumed invalid until one of the known exit codes below clears it. A code that no
             // block matches reaches the final block and is handled as a fail.
@@ -507,6 +517,7 @@ namespace Parallel_Module
                     if (InvalidExitCode[i])
                     {
                         GlobalVars.ExitCode = CONSTANTS.ExitCode_Fail;
+                        break;
                     }
                 }
 

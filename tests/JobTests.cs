@@ -90,6 +90,7 @@ namespace Parallel_Module.Tests
         }
 
         [Fact]
+        [System.Runtime.Versioning.UnsupportedOSPlatform("windows")]
         public void DefaultRunPassesAndWritesResultsFile()
         {
             var run = Run("");
@@ -109,6 +110,12 @@ namespace Parallel_Module.Tests
             Assert.Contains("Test_Module Results", results);
             Assert.Contains("Graphics_Module Results", results);
             Assert.Matches("Parallel_Module\r?\nEnd Time: .+\r?\n$", results);
+
+            // A module that writes more to its error stream than a pipe holds still ends.
+            File.WriteAllText(Path.Combine(Install, "Noisy.sh"), "#!/bin/sh\nyes | head -c 200000 >&2\n");
+            File.SetUnixFileMode(Path.Combine(Install, "Noisy.sh"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+            WriteConfig("Errors", "Noisy.sh false");
+            Assert.Equal(0, Run("-config Errors").Code);
         }
 
         [Fact]
@@ -208,10 +215,23 @@ namespace Parallel_Module.Tests
             var run = Run("-config Fail");
 
             Assert.True(watch.Elapsed.TotalSeconds < 30);
-            Assert.Equal(1, run.Code);
+            // The killed module comes first in the config, so the summary ends on its code.
+            Assert.Equal(2, run.Code);
             Assert.Contains("Module Graphics_Module.sh Completed - Fail", run.Output);
+            Assert.Contains("Module Test_Module.sh Completed - Terminated", run.Output);
             Assert.Contains("Result - Fail", run.Output);
             Assert.Contains("Test Result - FAIL", Read("Fail_Results.txt"));
+            Assert.Contains("Module Test_Module.sh Completed - Terminated", Read("Fail_Results.txt"));
+
+            // An unknown code stays a fail though a later module passes in its own way.
+            WriteConfig("Late", "Test_Module.sh false -s 1 -exit 9", "Graphics_Module.sh false -exit 3");
+            Assert.Equal(1, Run("-config Late").Code);
+
+            // A module that cannot be started fails the run.
+            WriteConfig("Unstarted", "Missing_Module.sh false");
+            var unstarted = Run("-config Unstarted");
+            Assert.Equal(1, unstarted.Code);
+            Assert.Contains("No valid errorcode returned", unstarted.Output);
         }
 
         [Theory]
