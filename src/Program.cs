@@ -416,8 +416,9 @@ namespace Parallel_Module
     public static class ValidateInput
     {
         /// <summary>
-        /// True only when the file exists and a certificate can be read from its Authenticode
-        /// signature. An unsigned file throws, and the catch turns that into false.
+        /// True only when the file exists and the certificate of its Authenticode signature
+        /// builds a trusted chain that is not revoked. The signature over the file's own content
+        /// is not checked here. An unsigned file throws, and the catch turns that into false.
         /// </summary>
         public static bool ValidateDigCert(string sFile)
         {
@@ -425,7 +426,7 @@ namespace Parallel_Module
             {
                 if (File.Exists(sFile))
                 {
-                    if (X509Certificate.CreateFromSignedFile(sFile) != null)
+                    if (new X509Chain().Build(new X509Certificate2(X509Certificate.CreateFromSignedFile(sFile))))
                     {
                         return true;
                     }
@@ -441,7 +442,7 @@ namespace Parallel_Module
 
         /// <summary>
         /// GetAssemblyName throws for a file that is not a .NET assembly, and the catch turns that
-        /// into false.
+        /// into false. An assembly without a strong name has an empty public key token.
         /// </summary>
         public static bool ValidateStrongName(string sFile)
         {
@@ -449,7 +450,7 @@ namespace Parallel_Module
             {
                 if (File.Exists(sFile))
                 {
-                    if (System.BitConverter.ToString(AssemblyName.GetAssemblyName(sFile).GetPublicKeyToken()) != null)
+                    if (System.BitConverter.ToString(AssemblyName.GetAssemblyName(sFile).GetPublicKeyToken()) != "")
                     {
                         return true;
                     }

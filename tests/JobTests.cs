@@ -251,6 +251,13 @@ namespace Parallel_Module.Tests
         }
 
         [Fact]
+        public void StrongNameCheckRefusesUnsignedAssembly()
+        {
+            Assert.False(ValidateInput.ValidateStrongName(Exe));
+            Assert.True(ValidateInput.ValidateStrongName(typeof(object).Assembly.Location));
+        }
+
+        [Fact]
         public void StartFromOtherFolderIsRefused()
         {
             var run = Run("", folder: Path.GetTempPath());
