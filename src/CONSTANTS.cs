@@ -8,7 +8,7 @@ namespace Parallel_Module
         public const int ExitCode_Pass = 0;
         // Test failed
         public const int ExitCode_Fail = 1;
-        // Test terminated
+        // Test terminated, or the program refused its start
         public const int ExitCode_SysErr = 2;
         // Arch State Test passed
         public const int ExitCode_ArchPass = 3;

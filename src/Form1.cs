@@ -75,7 +75,7 @@ namespace Parallel_Module
                 MessageBox.Show("Error encountered creating '" + GlobalVars.ResultsFile + 
                         "'\n..!!..Write Access to the application folder is denied" + 
                         "..!!..");
-                GlobalVars.ExitCode = 2;
+                GlobalVars.ExitCode = CONSTANTS.ExitCode_SysErr;
                 Environment.Exit(GlobalVars.ExitCode);
             }
             
@@ -90,7 +90,7 @@ namespace Parallel_Module
             if (ValidateInput.ValidateSymLink(ConfigFilePathAndName))
             {
                 MessageBox.Show("File " + ConfigFilePathAndName + " SymLink detected..!!..");
-                GlobalVars.ExitCode = 2;
+                GlobalVars.ExitCode = CONSTANTS.ExitCode_SysErr;
                 Environment.Exit(GlobalVars.ExitCode);
             }
 
@@ -174,7 +174,7 @@ namespace Parallel_Module
                 {
                     Console.WriteLine("Module " + ModuleName[param] + " Disabled");
                     // Module not tested
-                    ModuleExitCode[param] = 77;
+                    ModuleExitCode[param] = CONSTANTS.ExitCode_Skip;
                 }
 
                 // Runs the module
@@ -225,7 +225,7 @@ namespace Parallel_Module
             {
                 Console.WriteLine("Module " + ModuleName[param] + " Disabled");
                 // Module not tested
-                ModuleExitCode[param] = 77;
+                ModuleExitCode[param] = CONSTANTS.ExitCode_Skip;
             }
             // The completion handler learns which module finished from this value.
             e.Result = modId;

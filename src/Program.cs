@@ -36,14 +36,14 @@ namespace Parallel_Module
                 // it exits with code 2.
                 if (ProcessDirectory.StartsWith(CONSTANTS.INTEL_PROCESSOR_DIAGNOSTIC_TOOL_INSTALL_PATH) != true)
                 {
-                    GlobalVars.ExitCode = 2;
+                    GlobalVars.ExitCode = CONSTANTS.ExitCode_SysErr;
                     Console.WriteLine("Executable must be invoked from IPDT Installation folder..!!..");
                     Environment.Exit(GlobalVars.ExitCode);
                 }
             }
             catch (Exception)
             {
-                GlobalVars.ExitCode = 2;
+                GlobalVars.ExitCode = CONSTANTS.ExitCode_SysErr;
                 Console.WriteLine("Exception occurred checking directory. Exiting..!!..");
                 Environment.Exit(GlobalVars.ExitCode);
             }
@@ -68,7 +68,7 @@ namespace Parallel_Module
                             {
                                 MessageBox.Show("Config File Name " + "'" + strConfig + "'" + '\n' + "Length exceeds 50 characters..!!..");
                                 ShowHelp();
-                                GlobalVars.ExitCode = 2;
+                                GlobalVars.ExitCode = CONSTANTS.ExitCode_SysErr;
                                 Environment.Exit(GlobalVars.ExitCode);
                             }
                             // The allowed characters exclude dots, slashes and colons, so the name
@@ -78,7 +78,7 @@ namespace Parallel_Module
                             {
                                 MessageBox.Show("Config File Name " + "'" + strConfig + "'" + '\n' + "contains invalid special characters..!!..");
                                 ShowHelp();
-                                GlobalVars.ExitCode = 2;
+                                GlobalVars.ExitCode = CONSTANTS.ExitCode_SysErr;
                                 Environment.Exit(GlobalVars.ExitCode);
                             }
                             else
@@ -124,14 +124,14 @@ namespace Parallel_Module
                             {
                                 MessageBox.Show("-resultName File Name " + "'" + strFileName + "'" + '\n' + "Length exceeds 50 characters..!!..");
                                 ShowHelp();
-                                GlobalVars.ExitCode = 2;
+                                GlobalVars.ExitCode = CONSTANTS.ExitCode_SysErr;
                                 Environment.Exit(GlobalVars.ExitCode);
                             }
                             if (Regex.IsMatch(strFileName, @"^[-a-zA-Z0-9_]*$") == false)
                             {
                                 MessageBox.Show("-resultName File Name " + "'" + strFileName + "'" + '\n' + "contains invalid special characters..!!..");
                                 ShowHelp();
-                                GlobalVars.ExitCode = 2;
+                                GlobalVars.ExitCode = CONSTANTS.ExitCode_SysErr;
                                 Environment.Exit(GlobalVars.ExitCode);
                             }
                             else
@@ -151,7 +151,7 @@ namespace Parallel_Module
             {
                 MessageBox.Show("Invalid command line arguments for Parallel_Module..!!..");
                 ShowHelp();
-                GlobalVars.ExitCode = 2;
+                GlobalVars.ExitCode = CONSTANTS.ExitCode_SysErr;
                 Environment.Exit(GlobalVars.ExitCode);
             }
 
@@ -180,7 +180,7 @@ namespace Parallel_Module
             catch(Exception)
             {
                 MessageBox.Show("File " + sConfigFileFullPath + " does not exist..!!..");
-                GlobalVars.ExitCode = 2;
+                GlobalVars.ExitCode = CONSTANTS.ExitCode_SysErr;
                 Environment.Exit(GlobalVars.ExitCode);
             }
 
@@ -189,7 +189,7 @@ namespace Parallel_Module
             if (sConfigFileFullPath.StartsWith(CONSTANTS.INTEL_PROCESSOR_DIAGNOSTIC_TOOL_INSTALL_PATH) != true)
             {
                 MessageBox.Show("Config File " + sConfigFileFullPath + " not in Application Folder..!!..");
-                GlobalVars.ExitCode = 2;
+                GlobalVars.ExitCode = CONSTANTS.ExitCode_SysErr;
                 Environment.Exit(GlobalVars.ExitCode);
             }
 
@@ -198,7 +198,7 @@ namespace Parallel_Module
             if (ValidateInput.ValidateSymLink(sConfigFileFullPath))
             {
                 MessageBox.Show("File " + sConfigFileFullPath + " SymLink detected..!!..");
-                GlobalVars.ExitCode = 2;
+                GlobalVars.ExitCode = CONSTANTS.ExitCode_SysErr;
                 Environment.Exit(GlobalVars.ExitCode);
             }
 
