@@ -112,10 +112,9 @@ namespace Parallel_Module
                 ModuleParam[ModuleCount] = GlobalVars.ModuleParam[ModuleCount];
 
                 // Create Module_NoExe without .exe
-                string[] temp = ModuleName[ModuleCount].ToString().Split(char.Parse("."));
                 // Keeps the text before the first dot: "mem.test.exe" gives "mem". A name without
                 // a dot is kept whole.
-                ModuleName_NoExe[ModuleCount] = temp[0];
+                ModuleName_NoExe[ModuleCount] = ModuleName[ModuleCount].Split('.')[0];
 
                 if (GlobalVars.User_ResultsName != null)
                 {
@@ -162,8 +161,7 @@ namespace Parallel_Module
         public void ModuleWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             // Save module Id for termination
-            object modId = e.Argument;
-            int param = Convert.ToInt32(modId.ToString());
+            int param = (int)e.Argument;
 
             // Check module enable
             if (ModuleEnable[param].ToUpper() == "TRUE")
@@ -182,8 +180,6 @@ namespace Parallel_Module
                 {
                     Console.WriteLine("Running Module " + ModuleName[param] + " " + ModuleParam[param]);
 
-                    string moduleName = ModuleName[param];
-                    string moduleParam = ModuleParam[param];
                     // Runs module
                     using (Process module = new Process())
                     {
@@ -193,8 +189,8 @@ namespace Parallel_Module
                         module.StartInfo.UseShellExecute = false;
                         module.StartInfo.CreateNoWindow = false;
 
-                        module.StartInfo.FileName = moduleName;
-                        module.StartInfo.Arguments = moduleParam;
+                        module.StartInfo.FileName = ModuleName[param];
+                        module.StartInfo.Arguments = ModuleParam[param];
                         module.StartInfo.WorkingDirectory = CONSTANTS.INTEL_PROCESSOR_DIAGNOSTIC_TOOL_INSTALL_PATH;
 
                         module.Start();
@@ -228,7 +224,7 @@ namespace Parallel_Module
                 ModuleExitCode[param] = CONSTANTS.ExitCode_Skip;
             }
             // The completion handler learns which module finished from this value.
-            e.Result = modId;
+            e.Result = param;
         }
 
         // Show module run progress  - 
@@ -245,7 +241,7 @@ namespace Parallel_Module
             // The module index comes back through e.Result, set at the end of DoWork. When DoWork
             // threw, for example because the module could not be started, e.Result cannot be read:
             // the index is then the worker's own, and the module keeps the placeholder exit code.
-            int id = e.Error == null ? Convert.ToInt32(e.Result.ToString()) : Array.IndexOf(ModuleRunArray, sender);
+            int id = e.Error == null ? (int)e.Result : Array.IndexOf(ModuleRunArray, sender);
 
             // Assumed invalid until one of the known exit codes below clears it. A code that no
             // block matches reaches the final block and is handled as a fail.
@@ -287,8 +283,7 @@ namespace Parallel_Module
                                 // Set before the lookup so the flag holds even when the process is
                                 // already gone and GetProcessById or Kill throws.
                                 ModuleFailed = true;
-                                Process temp = Process.GetProcessById(Mod_id[i]);
-                                temp.Kill();
+                                Process.GetProcessById(Mod_id[i]).Kill();
                                 // The other module is recorded as terminated so the summary and
                                 // the results file report it that way.
                                 ModuleExitCode[i] = CONSTANTS.ExitCode_SysErr;
@@ -324,8 +319,7 @@ namespace Parallel_Module
                             try
                             {
                                 ModuleFailed = true;
-                                Process temp = Process.GetProcessById(Mod_id[i]);
-                                temp.Kill();
+                                Process.GetProcessById(Mod_id[i]).Kill();
                                 ModuleExitCode[i] = CONSTANTS.ExitCode_SysErr;
                             }
                             catch (SystemException)
@@ -372,8 +366,7 @@ namespace Parallel_Module
                             try
                             {
                                 ModuleFailed = true;
-                                Process temp = Process.GetProcessById(Mod_id[i]);
-                                temp.Kill();
+                                Process.GetProcessById(Mod_id[i]).Kill();
                                 ModuleExitCode[i] = CONSTANTS.ExitCode_SysErr;
                             }
                             catch (SystemException)
@@ -436,8 +429,7 @@ namespace Parallel_Module
                             try
                             {
                                 ModuleFailed = true;
-                                Process temp = Process.GetProcessById(Mod_id[i]);
-                                temp.Kill();
+                                Process.GetProcessById(Mod_id[i]).Kill();
                                 ModuleExitCode[i] = CONSTANTS.ExitCode_SysErr;
                             }
                             catch (SystemException)
@@ -745,8 +737,7 @@ namespace Parallel_Module
                     resultsName = GlobalVars.User_ResultsName;
                 }
 
-                string[] temp = ModuleName[i].ToString().Split(char.Parse("."));
-                ModuleName_NoExe[i] = temp[0];
+                ModuleName_NoExe[i] = ModuleName[i].Split('.')[0];
 
                 // Must match the name built for -resultName in the constructor. Without a user
                 // name the default CONSTANTS.ResultsFileName is used. A module that wrote no such

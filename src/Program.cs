@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -223,9 +222,9 @@ namespace Parallel_Module
                         int param_count = 0;
                         // Splitting is on single spaces, so the value must be the token right
                         // after the switch.
-                        string[] ModParam = GlobalVars.ModuleParam[GlobalVars.ModuleCount].ToString().Split(char.Parse(" "));
+                        string[] ModParam = GlobalVars.ModuleParam[GlobalVars.ModuleCount].Split(' ');
 
-                        param_count = ModParam.Count<string>();
+                        param_count = ModParam.Length;
                         for (int k = 0; k < param_count; k++)
                         {
                             if(ModParam[k] == "-s")
@@ -237,7 +236,7 @@ namespace Parallel_Module
 
                         // Blanked tokens still join with spaces, and Trim removes only the outer
                         // ones. For example "-a 1 -s 30 -b" with "-m 5" becomes "-a 1   -b -m 5".
-                        param_count = ModParam.Count<string>();
+                        param_count = ModParam.Length;
                         GlobalVars.ModuleParam[GlobalVars.ModuleCount] = "";
                         for (int k = 0; k < param_count; k++)
                         {
@@ -253,9 +252,9 @@ namespace Parallel_Module
                     if (GlobalVars.ModuleParam[GlobalVars.ModuleCount].Contains("-m "))
                     {
                         int param_count = 0;
-                        string[] ModParam = GlobalVars.ModuleParam[GlobalVars.ModuleCount].ToString().Split(char.Parse(" "));
+                        string[] ModParam = GlobalVars.ModuleParam[GlobalVars.ModuleCount].Split(' ');
 
-                        param_count = ModParam.Count<string>();
+                        param_count = ModParam.Length;
                         for (int k = 0; k < param_count; k++)
                         {
                             if (ModParam[k] == "-m")
@@ -265,7 +264,7 @@ namespace Parallel_Module
                             }
                         }
 
-                        param_count = ModParam.Count<string>();
+                        param_count = ModParam.Length;
                         GlobalVars.ModuleParam[GlobalVars.ModuleCount] = "";
                         for (int k = 0; k < param_count; k++)
                         {
@@ -279,9 +278,9 @@ namespace Parallel_Module
                     if (GlobalVars.ModuleParam[GlobalVars.ModuleCount].Contains("-hrs "))
                     {
                         int param_count = 0;
-                        string[] ModParam = GlobalVars.ModuleParam[GlobalVars.ModuleCount].ToString().Split(char.Parse(" "));
+                        string[] ModParam = GlobalVars.ModuleParam[GlobalVars.ModuleCount].Split(' ');
 
-                        param_count = ModParam.Count<string>();
+                        param_count = ModParam.Length;
                         for (int k = 0; k < param_count; k++)
                         {
                             if (ModParam[k] == "-hrs")
@@ -291,7 +290,7 @@ namespace Parallel_Module
                             }
                         }
 
-                        param_count = ModParam.Count<string>();
+                        param_count = ModParam.Length;
                         GlobalVars.ModuleParam[GlobalVars.ModuleCount] = "";
                         for (int k = 0; k < param_count; k++)
                         {
