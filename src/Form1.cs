@@ -38,7 +38,7 @@ namespace Parallel_Module
         bool[] InvalidExitCode = new bool[200];
         // Array of process ID - 
         //      allows termination of process if fail occures 
-        int[] Mod_id = new int[1000];
+        int[] ModuleProcessId = new int[1000];
 
         // Status of module failure, used to terminate other tests
         bool ModuleFailed;
@@ -161,24 +161,24 @@ namespace Parallel_Module
         public void ModuleWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             // Save module Id for termination
-            int param = (int)e.Argument;
+            int id = (int)e.Argument;
 
             // Check module enable
-            if (ModuleEnable[param].ToUpper() == "TRUE")
+            if (ModuleEnable[id].ToUpper() == "TRUE")
             {
                 // Check run graphics and if module is to run graphics 
                 if (GlobalVars.RunGraphics.ToUpper() == "FALSE" && 
-                        ModuleGraphics[param].ToUpper() == "TRUE")
+                        ModuleGraphics[id].ToUpper() == "TRUE")
                 {
-                    Console.WriteLine("Module " + ModuleName[param] + " Disabled");
+                    Console.WriteLine("Module " + ModuleName[id] + " Disabled");
                     // Module not tested
-                    ModuleExitCode[param] = CONSTANTS.ExitCode_Skip;
+                    ModuleExitCode[id] = CONSTANTS.ExitCode_Skip;
                 }
 
                 // Runs the module
                 else
                 {
-                    Console.WriteLine("Running Module " + ModuleName[param] + " " + ModuleParam[param]);
+                    Console.WriteLine("Running Module " + ModuleName[id] + " " + ModuleParam[id]);
 
                     // Runs module
                     using (Process module = new Process())
@@ -189,8 +189,8 @@ namespace Parallel_Module
                         module.StartInfo.UseShellExecute = false;
                         module.StartInfo.CreateNoWindow = false;
 
-                        module.StartInfo.FileName = ModuleName[param];
-                        module.StartInfo.Arguments = ModuleParam[param];
+                        module.StartInfo.FileName = ModuleName[id];
+                        module.StartInfo.Arguments = ModuleParam[id];
                         module.StartInfo.WorkingDirectory = CONSTANTS.INTEL_PROCESSOR_DIAGNOSTIC_TOOL_INSTALL_PATH;
 
                         module.Start();
@@ -199,7 +199,7 @@ namespace Parallel_Module
                         module.BeginErrorReadLine();
 
                         // save process for termination if fail occurs
-                        Mod_id[param] = module.Id;
+                        ModuleProcessId[id] = module.Id;
 
                         // Reading standard output to the end before WaitForExit keeps the child
                         // from blocking on a full output pipe. The output reaches the console in
@@ -210,21 +210,21 @@ namespace Parallel_Module
 
                         // A module killed after another one failed keeps the terminated code that
                         // the completion handler stored for it.
-                        if (ModuleExitCode[param] != CONSTANTS.ExitCode_SysErr)
+                        if (ModuleExitCode[id] != CONSTANTS.ExitCode_SysErr)
                         {
-                            ModuleExitCode[param] = module.ExitCode;
+                            ModuleExitCode[id] = module.ExitCode;
                         }
                     }
                 }
             }
             else
             {
-                Console.WriteLine("Module " + ModuleName[param] + " Disabled");
+                Console.WriteLine("Module " + ModuleName[id] + " Disabled");
                 // Module not tested
-                ModuleExitCode[param] = CONSTANTS.ExitCode_Skip;
+                ModuleExitCode[id] = CONSTANTS.ExitCode_Skip;
             }
             // The completion handler learns which module finished from this value.
-            e.Result = param;
+            e.Result = id;
         }
 
         // Show module run progress  - 
@@ -283,7 +283,7 @@ namespace Parallel_Module
                                 // Set before the lookup so the flag holds even when the process is
                                 // already gone and GetProcessById or Kill throws.
                                 ModuleFailed = true;
-                                Process.GetProcessById(Mod_id[i]).Kill();
+                                Process.GetProcessById(ModuleProcessId[i]).Kill();
                                 // The other module is recorded as terminated so the summary and
                                 // the results file report it that way.
                                 ModuleExitCode[i] = CONSTANTS.ExitCode_SysErr;
@@ -319,7 +319,7 @@ namespace Parallel_Module
                             try
                             {
                                 ModuleFailed = true;
-                                Process.GetProcessById(Mod_id[i]).Kill();
+                                Process.GetProcessById(ModuleProcessId[i]).Kill();
                                 ModuleExitCode[i] = CONSTANTS.ExitCode_SysErr;
                             }
                             catch (SystemException)
@@ -366,7 +366,7 @@ namespace Parallel_Module
                             try
                             {
                                 ModuleFailed = true;
-                                Process.GetProcessById(Mod_id[i]).Kill();
+                                Process.GetProcessById(ModuleProcessId[i]).Kill();
                                 ModuleExitCode[i] = CONSTANTS.ExitCode_SysErr;
                             }
                             catch (SystemException)
@@ -429,7 +429,7 @@ namespace Parallel_Module
                             try
                             {
                                 ModuleFailed = true;
-                                Process.GetProcessById(Mod_id[i]).Kill();
+                                Process.GetProcessById(ModuleProcessId[i]).Kill();
                                 ModuleExitCode[i] = CONSTANTS.ExitCode_SysErr;
                             }
                             catch (SystemException)

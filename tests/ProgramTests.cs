@@ -8,12 +8,12 @@ namespace Parallel_Module.Tests
     // Each test starts the built Parallel_Module.exe under Mono as a user does, from a fresh
     // install folder holding the exe, the stand-in modules from stubs/ and the configs it writes.
     // The README's test command builds the exe into build/ and gives the tests a display.
-    public class JobTests : IDisposable
+    public class ProgramTests : IDisposable
     {
         static readonly string Root = FindRoot(AppContext.BaseDirectory);
         readonly string Install = Directory.CreateTempSubdirectory("Parallel_Module").FullName;
 
-        public JobTests()
+        public ProgramTests()
         {
             foreach (string file in new[] { "Parallel_Module.exe", "Parallel_Module.exe.config", "Parallel_Module.xml" })
             {
